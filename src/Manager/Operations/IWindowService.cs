@@ -1,0 +1,8 @@
+namespace Manager.Operations
+{
+    interface IWindowService
+    {
+        public void CreateWindow();
+        public void ShowWindow();
+    }
+}
