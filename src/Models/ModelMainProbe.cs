@@ -1,4 +1,3 @@
-using Manager.Views;
 using System.Collections.Generic;
 using System.IO.Ports;
 using Manager.Resources.Languages;
@@ -13,7 +12,7 @@ namespace Manager.Models
         int _modbus_addr;
         State _connected = State.DISCONNECTED;
         bool _msg_rxd = false;
-        public Dictionary<string, object> Files = new Dictionary<string, object>();
+        public Dictionary<string, dynamic> Files = new Dictionary<string, dynamic>();
         public AccessLevels Access = AccessLevels.USER;
         public ErrorCodes ActiveError = 0;
 

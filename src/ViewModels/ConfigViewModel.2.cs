@@ -30,7 +30,7 @@ namespace Manager.ViewModels
                                     { "Payload", unlock }
                                  };
             Mediator.Publish("ModbusCommsTx" , parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
 
             unlock = BitConverter.GetBytes((ushort)20562); // 0x5052, reversed
@@ -42,7 +42,7 @@ namespace Manager.ViewModels
                                     { "Payload", unlock }
                              };
             Mediator.Publish("ModbusCommsTx", parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
 
             parameters = new Dictionary<string, object>
@@ -51,7 +51,7 @@ namespace Manager.ViewModels
                                     { "File", _probe.Files[Language.Hardware] },
                              }; // read the file out from the peripheral
             Mediator.Publish("ModbusCommsTx", parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
 
             // write the file of known values
@@ -80,7 +80,7 @@ namespace Manager.ViewModels
                                 { "ControlChar", MainProbe.ModbusControlChars.WRITE_FILE },
                              }; // write the file to the peripheral
             Mediator.Publish("ModbusCommsTx", parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
 
             // lock the file again
@@ -91,7 +91,7 @@ namespace Manager.ViewModels
                                 { "Payload", BitConverter.GetBytes((short)0) } // locked so authority is zero out of power up or reboot
                              };
             Mediator.Publish("ModbusCommsTx", parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
 
             parameters = new Dictionary<string, object>
@@ -101,7 +101,7 @@ namespace Manager.ViewModels
                                 { "Payload", BitConverter.GetBytes((short)0) } // locked so authority is zero out of power up or reboot
                              };
             Mediator.Publish("ModbusCommsTx", parameters);
-            if (Probe.ActiveError != Probe.ProbeCommunicationError.NO_ERROR)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
                 return false;
             return true;
         }

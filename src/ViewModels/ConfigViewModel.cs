@@ -49,7 +49,7 @@ namespace Manager.ViewModels
         {
             byte[] res = new byte[20];
 
-            if (Probe.Access < MainProbe.AccessLevels.Admin)
+            if (Probe.Access < AccessLevels.ADMIN)
             {
                 Trace.WriteLine("Incorrect Access Level.");
 
@@ -134,7 +134,7 @@ namespace Manager.ViewModels
         {
             int value = 0;
 
-            if (Probe.Access < MainProbe.AccessLevels.Admin)
+            if (Probe.Access < AccessLevels.ADMIN)
             {
                 Trace.WriteLine("Incorrect Access Level.");
                 var log = new Dictionary<string,string> {
@@ -173,7 +173,7 @@ namespace Manager.ViewModels
                         value = GetParameterIndex(DataBits, SelectedDataBits);
                         if (value == -1)
                             continue;
-                        value += 7;
+                        value += 8;
                         break;
                     case "Parity":
                         value = GetParameterIndex(Parity, SelectedParity);

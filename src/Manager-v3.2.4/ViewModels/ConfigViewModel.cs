@@ -15,159 +15,13 @@ namespace Manager.ViewModels {
 	/// <summary>
 	/// Config view model.
 	/// </summary>
-	public class ConfigViewModel : ViewModelBase {
-		private MainProbe _probe;
-
-		#region Properties
-		/// <summary>
-		/// Determines if the config settings are enabled.
-		/// </summary>
-		/// <value><c>true</c> if is enabled; otherwise, <c>false</c>.</value>
-		public bool IsEnabled {
-			get {
-				if(Probe == null) {
-					return false;
-				} else if((Probe.Status == MainProbe.ProbeStatus.MEASURING) || (Probe.Status == MainProbe.ProbeStatus.HARDWAREFAULT) || (Probe.Status == MainProbe.ProbeStatus.UNKNOWN)) {
-					return false;
-				}else {
-					return true;
-				}
-			}
-		}
-
-		public string DeviceName { get; set; }
-		/// <summary>
-		/// Gets or sets the name of the app.
-		/// </summary>
-		/// <value>The name of the app.</value>
-		public string AppName { get; set; }
-		/// <summary>
-		/// Gets or sets the baud rates.
-		/// </summary>
-		/// <value>The baud rates.</value>
-		public ObservableCollection<string> BaudRates { get; set; }
-		/// <summary>
-		/// Gets or sets the stop bits.
-		/// </summary>
-		/// <value>The stop bits.</value>
-		public ObservableCollection<string> StopBits { get; set; }
-		/// <summary>
-		/// Gets or sets the parity.
-		/// </summary>
-		/// <value>The parity.</value>
-		public ObservableCollection<string> Parity { get; set; }
-		/// <summary>
-		/// Gets or sets the data bits.
-		/// </summary>
-		/// <value>The data bits.</value>
-		public ObservableCollection<string> DataBits { get; set; }
-		/// <summary>
-		/// Gets or sets the selected baud rate.
-		/// </summary>
-		/// <value>The selected baud rate.</value>
-		public string SelectedBaudRate { get; set; }
-		/// <summary>
-		/// Gets or sets the selected stop bit.
-		/// </summary>
-		/// <value>The selected stop bit.</value>
-		public string SelectedStopBit { get; set; }
-		/// <summary>
-		/// Gets or sets the selected parity.
-		/// </summary>
-		/// <value>The selected parity.</value>
-		public string SelectedParity { get; set; }
-		/// <summary>
-		/// Gets or sets the selected data bits.
-		/// </summary>
-		/// <value>The selected data bits.</value>
-		public string SelectedDataBits { get; set; }
-		/// <summary>
-		/// Gets or sets the selected modbus address.
-		/// </summary>
-		/// <value>The selected modbus address.</value>
-		public string SelectedModbusAddress { get; set; }
-
-		/// <summary>
-		/// Gets or sets the measurement intervals.
-		/// </summary>
-		/// <value>The measurement intervals.</value>
-		public ObservableCollection<string> MeasurementIntervals { get; set; }
-		/// <summary>
-		/// Gets or sets the measurement times.
-		/// </summary>
-		/// <value>The measurement times.</value>
-		public ObservableCollection<string> MeasurementTimes { get; set; }
-		/// <summary>
-		/// Gets or sets the MAMS cycle count.
-		/// </summary>
-		/// <value>The MAMS cycle count.</value>
-		public ObservableCollection<string> MAMSCycleCount { get; set; }
-		/// <summary>
-		/// Gets or sets the noise suppression.
-		/// </summary>
-		/// <value>The noise suppression.</value>
-		public ObservableCollection<string> NoiseSuppression { get; set; }
-		/// <summary>
-		/// Gets or sets the transmit power.
-		/// </summary>
-		/// <value>The transmit power.</value>
-		public ObservableCollection<string> TransmitPower { get; set; }
-
-		/// <summary>
-		/// Gets or sets the selected measurement intervals.
-		/// </summary>
-		/// <value>The selected measurement intervals.</value>
-		public string SelectedMeasurementIntervals { get; set; }
-		/// <summary>
-		/// Gets or sets the selected measurement times.
-		/// </summary>
-		/// <value>The selected measurement times.</value>
-		public string SelectedMeasurementTimes { get; set; }
-		/// <summary>
-		/// Gets or sets the selected MAMS cycle count.
-		/// </summary>
-		/// <value>The selected MAMS cycle count.</value>
-		public string SelectedMAMSCycleCount { get; set; }
-		/// <summary>
-		/// Gets or sets the selected noise suppression.
-		/// </summary>
-		/// <value>The selected noise suppression.</value>
-		public string SelectedNoiseSuppression { get; set; }
-		/// <summary>
-		/// Gets or sets the selected transmit power.
-		/// </summary>
-		/// <value>The selected transmit power.</value>
-		public string SelectedTransmitPower { get; set; }
-
-		/// <summary>
-		/// Gets or sets the direction reversal.
-		/// </summary>
-		/// <value>The direction reversal.</value>
-		public bool DirectionReversal { get; set; }
-		/// <summary>
-		/// Gets or sets the bidirection velocity.
-		/// </summary>
-		/// <value>The bidirection velocity.</value>
-		public bool BidirectionVelocity { get; set; }
-		/// <summary>
-		/// Gets or sets the histogram averaging.
-		/// </summary>
-		/// <value>The histogram averaging.</value>
-		public bool HistogramAveraging { get; set; }
-
-		/// <summary>
-		/// Gets or sets the probe.
-		/// </summary>
-		/// <value>The probe.</value>
-		public MainProbe Probe { get; set; }
-		#endregion
-
+	public partial class ConfigViewModel : ViewModelBase {
 		private void SaveVelocityRegisters() {
 			int _setting = 0;
 			Dictionary<string, object> _data;
 			Dictionary<string, string> _error_dct;
 
-			if(Probe.Access <= MainProbe.AccessType.USER) {
+			if(Probe.Access <= AccessLevels.USER) {
 				Trace.WriteLine("Incorrect Access Level.");
 				_error_dct = new Dictionary<string, string>() {
 					{"Source", "Config" },
@@ -238,7 +92,7 @@ namespace Manager.ViewModels {
 						}
 						break;
 				}
-				byte[] _data_buffer = BitConverter.GetBytes(Int16.Parse(_setting.ToString(), NumberStyles.HexNumber));
+				byte[] _data_buffer = BitConverter.GetBytes(Int16.Parse(_setting.ToString()));
 				Array.Reverse(_data_buffer);
 
 				_data = new() {
@@ -269,7 +123,7 @@ namespace Manager.ViewModels {
 				if(!(bool)((Dictionary<string,bool>)arg)["UpdateOptions"])
 					return;
 			}
-			if(Probe.Status != MainProbe.ProbeStatus.UNKNOWN) {
+			if(Probe.Status != MainProbe.State.DISCONNECTED) {
 				List<string> _register_names = new() {
 					"Measurement_Time",
 					"Measurement_Interval",

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Manager.Models;
 using Manager.Operations;
 using Manager.Properties;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Language = Manager.Resources.Languages.Language;
 
 namespace Manager.ViewModels

@@ -48,12 +48,12 @@ namespace Manager.ViewModels
 
                 /* Compare device to production database */
                 {
-                    Trace.WriteLine(String.Format("Hardware_Serial_Number:       {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Serial_Number")));
-                    Trace.WriteLine(String.Format("Hardware_Manufacture_Date:    {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Manufacture_Date")));
-                    Trace.WriteLine(String.Format("Hardware_Version:             {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Version")));
-                    Trace.WriteLine(String.Format("Unit_Serial_Number:           {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Serial_Number")));
-                    Trace.WriteLine(String.Format("Unit_Manufacture_Date:        {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Manufacture_Date")));
-                    Trace.WriteLine(String.Format("Firmware_Version:             {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Firmware_Version")));
+                    Trace.WriteLine((string)String.Format("Hardware_Serial_Number:       {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Serial_Number")));
+                    Trace.WriteLine((string)String.Format("Hardware_Manufacture_Date:    {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Manufacture_Date")));
+                    Trace.WriteLine((string)String.Format("Hardware_Version:             {0}", Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Version")));
+                    Trace.WriteLine((string)String.Format("Unit_Serial_Number:           {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Serial_Number")));
+                    Trace.WriteLine((string)String.Format("Unit_Manufacture_Date:        {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Manufacture_Date")));
+                    Trace.WriteLine((string)String.Format("Firmware_Version:             {0}", Probe.Files[Language.Unit].GetModbusRegisterValue("Firmware_Version")));
 
                     if ((Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Serial_Number") != _config[2]) ||
                         (Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Manufacture_Date") != _config[3]) ||

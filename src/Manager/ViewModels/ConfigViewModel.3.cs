@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,8 +9,6 @@ using MessageBox = System.Windows.MessageBox;
 using Manager.Operations;
 using static Manager.Models.MainProbe;
 using Manager.Resources.Languages;
-using Manager.View.MainWindow;
-using Manager.ViewModels.Custom;
 
 namespace Manager.ViewModels
 {
@@ -48,7 +46,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
 
             /**************
@@ -64,7 +62,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
             /**************
             * 3a - Read Unit/Feature_Descriptor
@@ -76,7 +74,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
             dynamic f = _probe.Files[Language.Unit].GetModbusRegisterInfo("Feature_Descriptor");
             /**************
@@ -121,7 +119,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
 
             /**************
@@ -136,7 +134,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
 
             /**************
@@ -151,7 +149,7 @@ namespace Manager.ViewModels
             };
             Mediator.Publish("ModbusCommsTx", data);
 
-            if (Probe.ActiveError != MainProbe.ModbusErrors.NONE)
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
 
             return true;

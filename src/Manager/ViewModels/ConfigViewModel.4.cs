@@ -15,22 +15,22 @@ namespace Manager.ViewModels
             byte[] msg1 = BitConverter.GetBytes((ushort)19525);
             Array.Reverse(msg1);
             Mediator.Publish("ModbusCommsTx", new Dictionary<string, object>() { { "Register", _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Manufacture_Password") }, { "ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER }, { "Payload", msg1 } });
-            if (Probe.ActiveError != MainProbe.Error.NONE) return false;
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE) return false;
 
             byte[] msg2 = BitConverter.GetBytes((ushort)21313);
             Array.Reverse(msg2);
             Mediator.Publish("ModbusCommsTx", new Dictionary<string, object>() { { "Register", _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Manufacture_Password2") }, { "ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER }, { "Payload", msg2 } });
-            if (Probe.ActiveError != MainProbe.Error.NONE) return false;
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE) return false;
 
             byte[] msg3 = BitConverter.GetBytes((ushort)17227);
             Array.Reverse(msg3);
             Mediator.Publish("ModbusCommsTx", new Dictionary<string, object>() { { "Register", _probe.Files[Language.Unit].GetModbusRegisterInfo("Disable_Production_Mode") }, { "ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER }, { "Payload", msg3 } });
-            if (Probe.ActiveError != MainProbe.Error.NONE) return false;
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE) return false;
 
             byte[] msg4 = BitConverter.GetBytes((ushort)19535);
             Array.Reverse(msg4);
             Mediator.Publish("ModbusCommsTx", new Dictionary<string, object>() { { "Register", _probe.Files[Language.Unit].GetModbusRegisterInfo("Disable_Production_Mode2") }, { "ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER }, { "Payload", msg4 } });
-            if (Probe.ActiveError != MainProbe.Error.NONE) return false;
+            if (Probe.ActiveError != MainProbe.ErrorCodes.NONE) return false;
 
             return true;
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Manager.Models.MainProbe;
+using static Manager.Models.MainProbe;
 using Manager.Operations;
 
 namespace Manager.ViewModels
@@ -15,58 +15,58 @@ namespace Manager.ViewModels
             var pkt = new Dictionary<string, object>();
             var payload = BitConverter.GetBytes((ushort)20292);
             Array.Reverse(payload); 
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Hardware_Manufacture_Password"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Hardware_Manufacture_Password"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", payload);
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
             
             payload = BitConverter.GetBytes((ushort)20562);
             Array.Reverse(payload); 
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Hardware_Manufacture_Password2"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Hardware_Manufacture_Password2"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", payload);
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
             //>> Write KEY Array <<//
             string c = obj[10];
             string cIV = obj[11];
             string cPW = obj[12];
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Encryption_Keys"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Encryption_Keys"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", ConvertHexStringToArray(c));
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
             //>> Write Init Vector <<//
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Initialisation_Vector"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Initialisation_Vector"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", ConvertHexStringToArray(cIV));
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
             
             //>> Write Flash Write Password Ekey <<//
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Unencrypted_Password"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Unencrypted_Password"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", ConvertHexStringToArray(cPW));
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
             //>> Lock Flash <<//
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Hardware_Manufacture_Password"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Hardware_Manufacture_Password"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", BitConverter.GetBytes((short)0));
             Mediator.Publish("ModbusCommsTx", pkt);
-            if (Probe.ActiveError != ERROR.NO_ERR) return false;
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
             
             pkt = new Dictionary<string, object>();
-            pkt.Add("Register", GetModbusRegisterInfo(_probe.Files[Resources.Languages.Language.Hardware], "Hardware_Manufacture_Password2"));
+            pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Hardware_Manufacture_Password2"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", BitConverter.GetBytes((short)0));
             Mediator.Publish("ModbusCommsTx", pkt);

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using OxyPlot;
+using OxyPlot.Legends;
+
+namespace Manager.Models
+{
+    /// <summary>
+    /// One measurement plotted over time: the register it is read from, its points and how it is drawn.
+    /// </summary>
+    public class ChartSeries
+    {
+        /// <summary>
+        /// Name of the measurement register the points are read from.
+        /// </summary>
+        public string Key { get; set; }
+        public string Title { get; set; }
+        public string UoM { get; set; }
+        public bool Visible { get; set; }
+        public List<double> Points { get; set; }
+
+        /// <summary>
+        /// Time of each point, as <see cref="OxyPlot.Axes.DateTimeAxis.ToDouble(System.DateTime)"/> gives it.
+        /// </summary>
+        public List<double> Datetimes { get; set; }
+        public OxyColor Color { get; set; }
+        public string Tracker { get; set; }
+    }
+
+    /// <summary>
+    /// The legend of the measurements plot.
+    /// </summary>
+    public class Customlegend : Legend
+    {
+    }
+}
