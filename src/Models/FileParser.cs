@@ -753,4 +753,341 @@ namespace Manager.Models
             };
         }
     }
+
+    /// <summary>
+    /// Encapsulates all data inside the Configuration files DLL. <br/>
+    /// </summary>
+    public class Configuration : File
+    {
+        public Configuration()
+        {
+            password = new byte[] { 0x43, 0x4F, 0x4E, 0x46 };                       // Convert from "CONF" ASCII.
+            header = new ModbusHeader()
+            {
+                Name = Manager.Resources.Languages.Language.Configuration,  // Register name.
+                Address = 0x3000,                                        // Register modbus address.
+                Len = 1,                                                 // Register length. Can be ignored for this register type.
+            };
+            registers = new ModbusRegister[]
+            {
+                new ModbusRegister()
+                {
+                    Name = "Access_Code",
+                    Tag = 0x30001,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0AC,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Access_Mode",
+                    Tag = 0x30002,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0AE,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Baud_Rate",
+                    Tag = 0x30003,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0B0,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Stop_Bits",
+                    Tag = 0x30004,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0B2,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Data_Bits",
+                    Tag = 0x30005,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0B4,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Parity",
+                    Tag = 0x30006,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0B6,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Modbus_Server_Address",
+                    Tag = 0x30007,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0B8,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Reboot_Product",
+                    Tag = 0x30008,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0BA,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Measurement_Time",
+                    Tag = 0x30009,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0BC,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Measurement_Interval",
+                    Tag = 0x3000A,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0BE,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Transmit_Power",
+                    Tag = 0x3000B,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0C0,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Noise_Suppression",
+                    Tag = 0x3000C,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0C2,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "MAMS_Cycle_Count",
+                    Tag = 0x3000D,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0C4,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_Direction_Reversal",
+                    Tag = 0x3000E,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0C6,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Bi_Directional_Velocity",
+                    Tag = 0x3000F,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0C8,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Histogram_Averaging",
+                    Tag = 0x30010,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0CA,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                }
+            };
+        }
+    }
+
+    /// <summary>
+    /// Encapsulates all data inside the Measurements files DLL. <br/>
+    /// </summary>
+    public class MeasurementsFile : File
+    {
+        public MeasurementsFile()
+        {
+            password = new byte[] { 0x4D, 0x45, 0x41, 0x53 };                       // Convert from "MEAS" ASCII.
+            header = new ModbusHeader()
+            {
+                Name = Manager.Resources.Languages.Language.Measurements,   // Register name.
+                Address = 0x4000,                                        // Register modbus address.
+                Len = 1,                                                 // Register length. Can be ignored for this register type.
+            };
+            registers = new ModbusRegister[]
+            {
+                new ModbusRegister()
+                {
+                    Name = "Measurements_Complete",
+                    Tag = 0x40001,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0CC,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.INT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Supply_Voltage",
+                    Tag = 0x40002,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0CE,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Temperature_Celsius",
+                    Tag = 0x40003,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0D0,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Temperature_Fahrenheit",
+                    Tag = 0x40004,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0D2,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Signal_Quality",
+                    Tag = 0x40005,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0D4,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_mms",
+                    Tag = 0x40006,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0D6,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_cms",
+                    Tag = 0x40007,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0D8,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_Ms",
+                    Tag = 0x40008,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0DA,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_ins",
+                    Tag = 0x40009,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0DC,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_fts",
+                    Tag = 0x4000A,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0DE,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                },
+                new ModbusRegister()
+                {
+                    Name = "Velocity_ftm",
+                    Tag = 0x4000B,
+                    Len = 1,
+                    AccessLevel = AccessLevels.USER,
+                    ModbusAddress = 0xA0E0,
+                    ModbusSize = 16,
+                    ModbusReadLen = 2,
+                    Datatype = DataTypes.FLOAT
+                }
+            };
+        }
+    }
 }
