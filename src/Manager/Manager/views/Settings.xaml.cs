@@ -11,5 +11,11 @@ namespace Manager.Views
         {
             InitializeComponent();
         }
+
+        private void ButtonSave_Click(object a_sender, RoutedEventArgs a_args)
+        {
+            Manager.Properties.Settings.Default.Save();
+            Close();
+        }
     }
 }
