@@ -34,9 +34,19 @@ namespace Manager.ViewModels
             }
         }
 
+        /// <summary>
+        /// Command that opens the error window
+        /// </summary>
         public ICommand Button_ShowErrors { get; set; }
+
+        /// <summary>
+        /// Command that empties the log
+        /// </summary>
         public ICommand Button_ClearLog { get; set; }
 
+        /// <summary>
+        /// Subscribes to "LogError" and makes the error window ready.
+        /// </summary>
         public ErrorViewModel()
         {
             _window_error.AttachViewModel(this);

@@ -53,6 +53,10 @@ namespace Manager.ViewModels
         /// </summary>
         public ICommand Button_UpdateFirmware { get; set; }
 
+        /// <summary>
+        /// The constructor for FirmwareUpdateViewModel
+        /// </summary>
+        /// <param name="a_probe"><see cref="MainProbe"/></param>
         public FirmwareUpdateViewModel(MainProbe a_probe)
         {
             _probe = a_probe;
@@ -130,6 +134,9 @@ namespace Manager.ViewModels
             Application.Current.Dispatcher.Invoke(() => UpdateLog.Add((string)a_line));
         }
 
+        /// <summary>
+        /// Refreshes whether an update can start.
+        /// </summary>
         public void FirmwareUpdateViewModelUpdateGUI(object arg)
         {
             NotifyPropertyChanged(nameof(Probe));

@@ -22,15 +22,32 @@ namespace Manager.ViewModels
         /// </summary>
         public ObservableCollection<string> TemperatureUnits { get; } = new ObservableCollection<string> { "Celsius", "Fahrenheit" };
 
+        /// <summary>
+        /// The velocity unit plotted
+        /// </summary>
         public string SelectedVelocityUnit { get; set; } = Settings.Default.velocityUnits;
+
+        /// <summary>
+        /// The temperature unit plotted
+        /// </summary>
         public string SelectedTemperatureUnit { get; set; } = Settings.Default.temperatureUnits;
+
+        /// <summary>
+        /// Whether each series is plotted
+        /// </summary>
         public bool VoltageVisible { get; set; } = Settings.Default.voltageVisible;
         public bool TemperatureVisible { get; set; } = Settings.Default.temperatureVisible;
         public bool QualityVisible { get; set; } = Settings.Default.qualityVisible;
         public bool VelocityVisible { get; set; } = Settings.Default.velocityVisible;
 
+        /// <summary>
+        /// Command that saves the options and redraws the plot
+        /// </summary>
         public ICommand Button_Save { get; set; }
 
+        /// <summary>
+        /// The options as the settings hold them
+        /// </summary>
         public MeasurementOptionsViewModel()
         {
             Button_Save = new RelayCommand(Save, ButtonIsEnabled);

@@ -30,6 +30,9 @@ namespace ProbeStandIn
         private DateTime _last_reading;
         private int _next_firmware_packet;
 
+        /// <summary>
+        /// A stand-in with the starting contents listed in the README.
+        /// </summary>
         public StandInProbe()
         {
             foreach (File file in _files)

@@ -14,6 +14,9 @@ namespace Manager.Views
     {
         private WindowSettings _window_settings = new WindowSettings();
 
+        /// <summary>
+        /// Creates the probe, the view models and their views.
+        /// </summary>
         public MainWindow()
         {
             InitializeComponent();
