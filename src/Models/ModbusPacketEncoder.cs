@@ -86,7 +86,7 @@ namespace Manager.Models
             byte[] rx = a_probe.RxBuff;
             MainProbe.ModbusControlChars control_char = (MainProbe.ModbusControlChars)a_dict["ControlChar"];
 
-            bool valid = a_bytes_rxd >= 4 && a_bytes_rxd <= rx.Length
+            bool valid = a_bytes_rxd >= 5 && a_bytes_rxd <= rx.Length
                 && Crc(rx, a_bytes_rxd - 2) == (rx[a_bytes_rxd - 2] | rx[a_bytes_rxd - 1] << 8)
                 && rx[0] == a_probe.ModbusAddr
                 && rx[1] == (byte)control_char;
