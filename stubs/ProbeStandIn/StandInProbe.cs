@@ -1,5 +1,6 @@
 // Stands in for the MainProbe velocity probe, a device that is not rebuilt here: it answers the Manager's Modbus
-// frames as shared/PROTOCOL.md describes, from a 16-bit register memory laid out by the Manager's own file classes.
+// frames as src/Models/ModbusPacketEncoder.cs builds them, from a 16-bit register memory laid out by the Manager's
+// own file classes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
