@@ -61,7 +61,7 @@ namespace Manager.Models
                     }
                 }
             }
-            catch (Exception e) when (e is FormatException || e is MalformedLineException)
+            catch (Exception e) when (e is FormatException || e is MalformedLineException || e is System.IO.IOException)
             {
                 product_db = new Dictionary<int, dynamic[]>();
                 return 2;
