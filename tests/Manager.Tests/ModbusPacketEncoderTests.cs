@@ -37,6 +37,39 @@ namespace Manager.Tests
         }
 
         [Fact]
+        public void WriteFile_IntFloatMnemonicAndOverlongTextComeBackAsWritten()
+        {
+            ProbeLink.Connect();
+            string descriptors = "MSP1485DPSUS2TXDUVEL112NFET1FET2";
+            (string File, string Register, object Value)[] writes =
+            {
+                (Language.Configuration, "Measurement_Interval", (short)11),
+                (Language.Measurements, "Supply_Voltage", 12.5f),
+                (Language.Hardware, "Hardware_Descriptors", descriptors),
+                (Language.Hardware, "Mainstream_Unique_Identifier", new string('7', 40))
+            };
+            foreach ((string file, string name, object value) in writes)
+            {
+                ModbusRegister register = ((dynamic)Probe.Files[file]).GetModbusRegisterInfo(name);
+                register.Value = value;
+                register.Updated = true;
+                ProbeLink.Send(MainProbe.ModbusControlChars.WRITE_FILE, "File", Probe.Files[file]);
+                Assert.True(Probe.MsgRxd, name);
+            }
+
+            Probe.Reset();
+            foreach (string file in new[] { Language.Configuration, Language.Measurements, Language.Hardware })
+            {
+                ProbeLink.Send(MainProbe.ModbusControlChars.READ_FILE, "File", Probe.Files[file]);
+            }
+
+            Assert.Equal((short)11, (short)Probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval"));
+            Assert.Equal(12.5f, (float)Probe.Files[Language.Measurements].GetModbusRegisterValue("Supply_Voltage"));
+            Assert.Equal(descriptors, (string)Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Descriptors"));
+            Assert.Equal(new string('7', 32), (string)Probe.Files[Language.Hardware].GetModbusRegisterValue("Mainstream_Unique_Identifier"));
+        }
+
+        [Fact]
         public void Measurement_FloatRegistersHoldTheForcedReadingInTheirUnits()
         {
             ProbeLink.Connect();

@@ -189,7 +189,7 @@ namespace Manager.Models
         public void DecodeDatatype(byte[] a_payload)
         {
             // keep original received bytes
-            ValueBuff = a_payload;
+            ValueBuff = (byte[])a_payload.Clone();
 
             // decode by datatype
             switch (Datatype)
@@ -326,8 +326,8 @@ namespace Manager.Models
                             // encode letters to bytes
                             byte[] ascii_value = Encoding.ASCII.GetBytes(Value.ToString());
 
-                            // copy ascii letters to buffer pointer
-                            Buffer.BlockCopy(ascii_value, 0, ValueBuff, 0, ascii_value.Length);
+                            // copy ascii letters to buffer pointer, as many as the register holds
+                            Buffer.BlockCopy(ascii_value, 0, ValueBuff, 0, Math.Min(ascii_value.Length, ValueBuff.Length));
 
                             // copy to int array to cast to Little Endian
                             uint[] little_endian_buffer = new uint[ValueBuff.Length / 4];
@@ -349,8 +349,9 @@ namespace Manager.Models
                     {
                         try
                         {
-                            // encode int to bytes
-                            ValueBuff = BitConverter.GetBytes((dynamic)Value);
+                            // encode int to big-endian bytes, the order decoding reverses (a file entry holds 32 bits)
+                            ValueBuff = BitConverter.GetBytes(Convert.ToInt32(Value));
+                            Array.Reverse(ValueBuff);
                         }
                         catch (Exception exception)
                         {
@@ -386,13 +387,18 @@ namespace Manager.Models
                         try
                         {
 
-                            char[] my_value = ((string)Value).ToCharArray();
+                            // fill the register, whose words decoding takes in reverse order
+                            char[] my_value = ((string)Value).PadRight(Len * 4, '\0').Substring(0, Len * 4).ToCharArray();
                             Array.Reverse(my_value);
 
                             var cc = new string(my_value);
                             ValueBuff = Encoding.ASCII.GetBytes(cc);
 
-                            Array.Reverse(ValueBuff);
+                            // a file entry swaps the two words of each 32-bit word: keep their letters in order
+                            for (int i = 0; i < ValueBuff.Length; i += 4)
+                            {
+                                Array.Reverse(ValueBuff, i, 4);
+                            }
                         }
                         catch (Exception exception)
                         {
@@ -405,8 +411,9 @@ namespace Manager.Models
                     {
                         try
                         {
-                            // encode float to bytes
+                            // encode float to bytes, reversed as decoding reverses them
                             ValueBuff = BitConverter.GetBytes((dynamic)Value);
+                            Array.Reverse(ValueBuff);
                         }
                         catch (Exception exception)
                         {
