@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Windows;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
@@ -100,6 +102,11 @@ namespace Manager.ViewModels
         /// The timer for updating <see cref="_chartseries"/>
         /// </summary>
         System.Timers.Timer dispatcherTimer = new();
+
+        /// <summary>
+        /// Held by the tick that is running, so that ticks on the timer's pool threads do not overlap
+        /// </summary>
+        private readonly object _tick_lock = new object();
 
         /// <summary>
         /// Distance is stored internally within the application in mm. This allows conversion back and forth the units that are used by the timestamp in <see cref="Models.MainProbe"/>.
@@ -263,7 +270,21 @@ namespace Manager.ViewModels
 
             PlotModel = CreatePlotModel();
 
-            dispatcherTimer.Elapsed += dispatcherTimer_Tick;
+            // A tick that comes while another still runs is skipped
+            dispatcherTimer.Elapsed += (a_sender, a_args) =>
+            {
+                if (Monitor.TryEnter(_tick_lock))
+                {
+                    try
+                    {
+                        dispatcherTimer_Tick(a_sender, a_args);
+                    }
+                    finally
+                    {
+                        Monitor.Exit(_tick_lock);
+                    }
+                }
+            };
             dispatcherTimer.Interval = 1000; // time in ms
             dispatcherTimer.Start();
         }
@@ -293,6 +314,11 @@ namespace Manager.ViewModels
             Mediator.Publish("ModbusCommsTx", tx);
 
             dynamic timeout = _probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval");
+
+            // Check the timeout has been defined and is a valid option
+            if (timeout == null) return;
+            if (timeout < 0 || timeout >= 12) return;
+
             List<int> x = new List<int> { 1, 5, 10, 15, 30, 60, 300, 600, 900, 1200, 1800, 3600 };
             _interval_timer = x[timeout] - 1;
         }
@@ -325,7 +351,7 @@ namespace Manager.ViewModels
 
             DateTime datetime = DateTime.Now;
             
-            _interval_timer++;
+            Interlocked.Increment(ref _interval_timer);
 
             dynamic interval = _probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval");
 
@@ -369,8 +395,12 @@ namespace Manager.ViewModels
                 // Check the request was interpreted
                 if (temp != null)
                 {
-                    series.Points.Add(temp);
-                    series.Datetimes.Add(DateTimeAxis.ToDouble(datetime));
+                    // The UI thread also redraws the plot from the points
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        series.Points.Add(temp);
+                        series.Datetimes.Add(DateTimeAxis.ToDouble(datetime));
+                    });
                 }
             }
 
@@ -382,64 +412,67 @@ namespace Manager.ViewModels
             Mediator.Publish("ModbusViewModelUpdateGUI", null);
             Mediator.Publish("FirmwareUpdateViewModelUpdateGUI", null);
             
-            // Add the new points and adjust the axis scales of the visible series
-            foreach (ChartSeries series in _chartseries)
+            // Add the new points and adjust the axis scales of the visible series, on the UI thread that shows the plot
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                if (series.Visible)
+                foreach (ChartSeries series in _chartseries)
                 {
-                    // Draw the lines
-                    for (int i = 0; i < PlotModel.Series.Count; i++)
+                    if (series.Visible && series.Points.Count > 0)
                     {
-                        if ((PlotModel.Series[i] as LineSeries).YAxisKey == series.Key)
+                        // Draw the lines
+                        for (int i = 0; i < PlotModel.Series.Count; i++)
                         {
-                            (PlotModel.Series[i] as LineSeries).Points.Add(new DataPoint(DateTimeAxis.ToDouble(datetime), series.Points[(series.Points.Count - 1)]));
-                            (PlotModel.Series[i] as LineSeries).Title = series.Title + " - " + series.Points[(series.Points.Count - 1)].ToString("0.0");
-                        }    
-                    }
+                            if ((PlotModel.Series[i] as LineSeries).YAxisKey == series.Key)
+                            {
+                                (PlotModel.Series[i] as LineSeries).Points.Add(new DataPoint(DateTimeAxis.ToDouble(datetime), series.Points[(series.Points.Count - 1)]));
+                                (PlotModel.Series[i] as LineSeries).Title = series.Title + " - " + series.Points[(series.Points.Count - 1)].ToString("0.0");
+                            }    
+                        }
 
-                    // Adjust the Y axis scales
-                    for (int i = 0; i < PlotModel.Axes.Count; i++)
-                    {
-                        if ((PlotModel.Axes[i] as OxyPlot.Axes.LinearAxis).Key == series.Key)
+                        // Adjust the Y axis scales
+                        for (int i = 0; i < PlotModel.Axes.Count; i++)
                         {
+                            if ((PlotModel.Axes[i] as OxyPlot.Axes.LinearAxis).Key == series.Key)
+                            {
 
-                            if (series.Points.Min() >= 0)
-                            {
-                                PlotModel.Axes[i].Minimum = 0;
-                            }
-                            else
-                            {
-                                PlotModel.Axes[i].Minimum = series.Points.Min();
-                            }
+                                if (series.Points.Min() >= 0)
+                                {
+                                    PlotModel.Axes[i].Minimum = 0;
+                                }
+                                else
+                                {
+                                    PlotModel.Axes[i].Minimum = series.Points.Min();
+                                }
 
-                            double temp_max_min = 0;
-                            if (series.Points.Max() == 0)
-                            {
-                                temp_max_min = 100;
-                            }
-                            else if(series.Points.Max() < 0)
-                            {
-                                temp_max_min = series.Points.Max() * -1;
-                            }
-                            else
-                            {
-                                temp_max_min = series.Points.Max();
-                            }
+                                double temp_max_min = 0;
+                                if (series.Points.Max() == 0)
+                                {
+                                    temp_max_min = 100;
+                                }
+                                else if(series.Points.Max() < 0)
+                                {
+                                    temp_max_min = series.Points.Max() * -1;
+                                }
+                                else
+                                {
+                                    temp_max_min = series.Points.Max();
+                                }
 
-                            PlotModel.Axes[i].Maximum = temp_max_min + (temp_max_min / 10);
-                            PlotModel.Axes[i].MajorStep = temp_max_min + (temp_max_min / 10);
+                                PlotModel.Axes[i].Maximum = temp_max_min + (temp_max_min / 10);
+                                PlotModel.Axes[i].MajorStep = temp_max_min + (temp_max_min / 10);
+                            }
                         }
                     }
                 }
-            }
-            
-            // Adjust the minumum X value for measurements outside the current plot view
-            PlotModel.Axes[0].Minimum = _chartseries[0].Datetimes[0];
 
-            PlotModel.Axes[0].Maximum = DateTimeAxis.ToDouble(DateTime.Now);
+                // Adjust the minumum X value for measurements outside the current plot view
+                if (_chartseries[0].Datetimes.Count > 0)
+                {
+                    PlotModel.Axes[0].Minimum = _chartseries[0].Datetimes[0];
+                }
 
-            Dispatcher.CurrentDispatcher.Invoke(() =>
-            {
+                PlotModel.Axes[0].Maximum = DateTimeAxis.ToDouble(DateTime.Now);
+
                 PlotModel.InvalidatePlot(true);
                 _xValue++;
             });
@@ -605,7 +638,7 @@ namespace Manager.ViewModels
                         {
                             maximum = series.Points.Max();
                         }
-                        maximum = series.Points.Max() + (series.Points.Max() / 10);
+                        maximum = maximum + (maximum / 10);
 
                         if (maximum == 0)
                         {
@@ -774,11 +807,8 @@ namespace Manager.ViewModels
             {
                 foreach (ChartSeries series in _chartseries)
                 {
-                    if (series.Visible)
-                    {
-                        series.Points.Clear();
-                        series.Datetimes.Clear();
-                    }
+                    series.Points.Clear();
+                    series.Datetimes.Clear();
                 }
                 PlotModel = CreatePlotModel();
                 Dispatcher.CurrentDispatcher.Invoke(() =>
