@@ -823,6 +823,11 @@ namespace Manager.ViewModels
 
                 total_bytes_read += Probe.BytesRxd;
 
+                if (Probe.BytesRxd > 0)
+                {
+                    since_last_read_count = 0;
+                }
+
                 if (_serialPort == null)
                 {
                     return 0;
