@@ -17,6 +17,12 @@ namespace Manager.ViewModels
         {
             Trace.WriteLine("Verify");
 
+            if (SelectedMainstreamUI == "" || SelectedMainstreamUI == null)
+            {
+                MessageBox.Show("FAILED - MUI not set.");
+                return;
+            }
+
             dynamic _config = ProductionDB.product_db[Convert.ToInt32(SelectedMainstreamUI)];
 
             new System.Threading.Thread(delegate ()
@@ -60,6 +66,7 @@ namespace Manager.ViewModels
                         (Probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Version") != _config[4]))
                     {
                         Trace.WriteLine("Device info does not match database.");
+                        LogError("Device info does not match database.");
                         return;
                     }
                 }
