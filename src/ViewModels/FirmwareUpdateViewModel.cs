@@ -82,7 +82,21 @@ namespace Manager.ViewModels
             {
                 return;
             }
-            byte[] image = System.IO.File.ReadAllBytes(dialog.FileName);
+            byte[] image;
+            try
+            {
+                image = System.IO.File.ReadAllBytes(dialog.FileName);
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+            {
+                Mediator.Publish("LogError", new Dictionary<string, string>
+                {
+                    { "Source", "Firmware Update" },
+                    { "Object", "File" },
+                    { "Error", e.Message }
+                });
+                return;
+            }
 
             Thread thread = new Thread(() =>
             {
@@ -110,6 +124,7 @@ namespace Manager.ViewModels
                     { "Error", $"Firmware update failed - {Probe.ActiveError}" },
                     { "PopUp", "True" }
                 });
+                Probe.Status = MainProbe.State.CONNECTED;
                 PublishUpdateGUI();
             });
 
