@@ -52,7 +52,6 @@ namespace Manager.Operations
 
         public void HideWindow(object sender, CancelEventArgs e)
         {
-            WindowOpen = false;
             ErrorViewModel vm = (ErrorViewModel)error.DataContext;
             if (vm.ErrorLogs.Count > 0)
             {
@@ -61,6 +60,7 @@ namespace Manager.Operations
             }
             else
             {
+                WindowOpen = false;
                 ViewDestroyed = true;
                 vm.Visibility = "Hidden";
             }
