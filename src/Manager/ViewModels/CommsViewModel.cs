@@ -776,8 +776,7 @@ namespace Manager.ViewModels
             {
                 try
                 {
-                    _serialPort.BaseStream.ReadAsync(a_rx_buffer, a_rx_buff_index, bytes_to_read, cts.Token).Wait();
-                    retVal = bytes_to_read;
+                    retVal = _serialPort.BaseStream.ReadAsync(a_rx_buffer, a_rx_buff_index, bytes_to_read, cts.Token).Result;
                 }
                 catch (Exception e)
                 {
@@ -841,7 +840,7 @@ namespace Manager.ViewModels
                 else if (a_ctrl_char == MainProbe.ModbusControlChars.READ_FILE ||
                          a_ctrl_char == MainProbe.ModbusControlChars.WRITE_FILE)
                 {
-                    if (total_bytes_read >= 3)
+                    if (total_bytes_read >= 4)
                     {
                         num_bytes_to_read = ((Probe.RxBuff[2] << 8) + Probe.RxBuff[3]);
                     }
