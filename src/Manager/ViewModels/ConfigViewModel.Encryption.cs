@@ -70,6 +70,7 @@ namespace Manager.ViewModels
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
             pkt.Add("Payload", BitConverter.GetBytes((short)0));
             Mediator.Publish("ModbusCommsTx", pkt);
+            if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
             return true;
         }
