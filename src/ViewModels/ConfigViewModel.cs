@@ -1,246 +1,229 @@
-using Manager.Models;
-using Manager.Operations;
-using Manager.Resources.Languages;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Linq;
+using System.Threading;
 using System.Windows;
+using CommunityToolkit.Mvvm.Input;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using Manager.Models;
+using Manager.Resources.Languages;
+using Manager.Operations;
+
+using MessageBox = System.Windows.MessageBox;
 
 namespace Manager.ViewModels
 {
     public partial class ConfigViewModel : ViewModelBase
     {
-        private void LoadGeneralRegisters()
+        public ConfigViewModel(MainProbe a_probe)
         {
-            Trace.WriteLine("LoadGeneralRegisters");
+            TabTitle = Language.Configuration;
+            _probe = a_probe;
 
-            var modbusRegList = new List<string>
+            ProductionDB = new Database();
+            ProductionDB.Load(Properties.Settings.Default.productionDB);
+
+            if(ProductionDB.Load(Properties.Settings.Default.productionDB) != 0)
             {
-                "Application_Name",
-                "Device_Name",
-            };
-            foreach (string s in modbusRegList)
+                Trace.WriteLine("Failed to load database.");
+            }
+
+            AvailableMUIs = new ObservableCollection<string>();
+
+            foreach (int muistring in ProductionDB.product_db.Keys)
             {
-                var tx = new Dictionary<string, dynamic>();
-
-                tx.Add("ControlChar", MainProbe.ModbusControlChars.READ_HOLDING_REGISTER);
-                tx.Add("Register", _probe.Files[Language.Unit].GetModbusRegisterInfo(s));
-
-                Mediator.Publish("ModbusCommsTx", tx);
-
-                if (!Probe.MsgRxd)
+                if (!(ProductionDB.product_db[muistring][14] == -1 || ProductionDB.product_db[muistring][14] == 1))
                 {
-                    var logTx = new Dictionary<string, string>
-                    {
-                        { "Source", "CommsToolbar" },
-                        { "Object", "Probe" },
-                        { "Error", Probe.ActiveError.ToString() },
-                    };
-                    Mediator.Publish("LogError", logTx);
-                    return;
+                    AvailableMUIs.Add(muistring.ToString());
                 }
             }
 
-            ConfigViewModelUpdateGUI(null);
-            Mediator.Publish("CommsViewModelUpdateGUI", null);
-        }
-        private void SaveGeneralRegisters()
-        {
-            byte[] res = new byte[20];
-
-            if (Probe.Access < AccessLevels.ADMIN)
+            Locale = new ObservableCollection<String>()
             {
-                Trace.WriteLine("Incorrect Access Level.");
+                "UK",
+                "IT",
+                "CL",
+                "JP",
+                "ES",
+                "US",
+                "KR",
+                "PT"
+            };
 
-                var log = new Dictionary<string,string> {
-                        { "Source", "Config" },
-                        { "Object", "Probe" },
-                        { "Error", "Incorrect Access Level. Please log into admin mode."},
-                        { "PopUp", "True" },
-                };
-                Mediator.Publish("LogError", log);
+            SelectedLocale = Locale[0];
+
+
+            BaudRates = new ObservableCollection<String>()
+            {
+                "2400",
+                "4800",
+                "9600",
+                "19200",
+                "38400",
+                "57600",
+                "115200"
+            };
+
+            StopBits = new ObservableCollection<String>()
+            {
+                "1",
+                "2"
+            };
+
+            Parity = new ObservableCollection<String>()
+            {
+                Language.None,
+                Language.Odd,
+                Language.Even
+            };
+
+            DataBits = new ObservableCollection<String>()
+            {
+                "8"
+            };
+
+            ModbusAddress = new ObservableCollection<String>();
+
+            for (int x = 0; x <= 247; x++)
+            {
+                ModbusAddress.Add(x.ToString());
+            }
+
+            MAMSCycleCount = new ObservableCollection<String>()
+            {
+                Language.MAMS_Off,
+                Language.HighLimit,
+                Language.MediumLimit,
+                Language.LowLimit
+            };
+
+            MeasurementIntervals = new ObservableCollection<String>()
+            {
+                Language.OnDemand,
+                "5 " + Language.UoM_Seconds,
+                "10 " + Language.UoM_Seconds,
+                "15 " + Language.UoM_Seconds,
+                "30 " + Language.UoM_Seconds,
+                "1 " + Language.UoM_Minute,
+                "5 " + Language.UoM_Minutes,
+                "10 " + Language.UoM_Minutes,
+                "15 " + Language.UoM_Minutes,
+                "20 " + Language.UoM_Minutes,
+                "30 " + Language.UoM_Minutes,
+                "60 " + Language.UoM_Minutes,
+            };
+
+            MeasurementTimes = new ObservableCollection<String>()
+            {
+                "1 " + Language.UoM_Second,
+                "2 " + Language.UoM_Seconds,
+                "3 " + Language.UoM_Seconds,
+                "4 " + Language.UoM_Seconds,
+                "5 " + Language.UoM_Seconds,
+                "6 " + Language.UoM_Seconds,
+                "7 " + Language.UoM_Seconds,
+                "8 " + Language.UoM_Seconds,
+                "9 " + Language.UoM_Seconds,
+                "10 " + Language.UoM_Seconds
+            };
+
+            MeasurementLimit = new ObservableCollection<String>()
+            {
+                Language.Off,
+                Language.HighLimit,
+                Language.MediumLimit,
+                Language.LowLimit
+            };
+             
+            NoiseSuppression = new ObservableCollection<String>()
+            {
+                Language.Low,
+                Language.Medium,
+                Language.High
+            };
+
+            TransmitPower = new ObservableCollection<String>()
+            {
+                Language.Low,
+                Language.High
+            };
+
+            Button_LoadGeneral = new RelayCommand(LoadGeneralRegisters, ButtonIsEnabled);
+            Button_SaveGeneral = new RelayCommand(SaveGeneralRegisters, ButtonIsEnabled);
+
+            Button_LoadModbus = new RelayCommand(LoadModbusRegisters, ButtonIsEnabled);
+            Button_SaveModbus = new RelayCommand(SaveModbusRegisters, ButtonIsEnabled);
+
+            Button_LoadVelocity = new RelayCommand(LoadVelocityRegisters, ButtonIsEnabled);
+            Button_SaveVelocity = new RelayCommand(SaveVelocityRegisters, ButtonIsEnabled);
+
+            Button_ProgramDevice = new RelayCommand(ProgramDevice, ButtonIsEnabled);
+            Button_VerifyDevice = new RelayCommand(VerifyDevice, ButtonIsEnabled);
+
+            Mediator.Subscribe("ConfigViewModelUpdateGUI", ConfigViewModelUpdateGUI);
+        }
+
+        private bool ButtonIsEnabled()
+        {
+            return true;
+        }
+
+        private void ProgramDevice()
+        {
+            Trace.WriteLine("ButtonProgram_Click");
+
+            // Checks
+            if (SelectedMainstreamUI == "" || SelectedMainstreamUI == null)
+            {
+                MessageBox.Show("FAILED - MUI not set.");
                 return;
             }
-            var modbusRegList = new List<string>
+            else if (SelectedLocale == "")
             {
-                "Application_Name",
-                "Device_Name",
-            };
-            foreach (string reg in modbusRegList)
-            {
-                switch (reg)
-                {
-                    case "Device_Name":
-                        res = System.Text.Encoding.ASCII.GetBytes(DeviceName);
-                        break;
-                    case "Application_Name":
-                        res = System.Text.Encoding.ASCII.GetBytes(AppName);
-                        break;
-                }
-                Array.Resize(ref res, 16);
-
-                short[] swappedBytes = new short[res.Length / 2];
-                System.Buffer.BlockCopy(res, 0, swappedBytes, 0, res.Length);
-                Array.Reverse(swappedBytes);
-                System.Buffer.BlockCopy(swappedBytes, 0, res, 0, res.Length);
-                Array.Reverse(res);
-
-                Trace.WriteLine($"{reg} - {res}");
-                var tx = new Dictionary<string, dynamic>();
-                tx.Add("ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER);
-                tx.Add("Register", _probe.Files[Language.Unit].GetModbusRegisterInfo(reg));
-                tx.Add("Payload", res);
-                
-                Mediator.Publish("ModbusCommsTx", tx);
-            }
-            LoadGeneralRegisters();
-        }
-        private void LoadModbusRegisters()
-        {
-            Trace.WriteLine("User Interaction - LoadModbusRegisters");
-
-            var modbusRegList = new List<string>
-            {
-                "Baud_Rate",
-                "Stop_Bits",
-                "Data_Bits",
-                "Parity",
-                "Modbus_Server_Address",
-            };
-            foreach (string s in modbusRegList)
-            {
-                var tx = new Dictionary<string, dynamic>();
-
-                tx.Add("ControlChar", MainProbe.ModbusControlChars.READ_HOLDING_REGISTER);
-                tx.Add("Register", _probe.Files[Language.Configuration].GetModbusRegisterInfo(s));
-                Mediator.Publish("ModbusCommsTx", tx);
-
-                if (!Probe.MsgRxd)
-                {
-                    var logTx = new Dictionary<string, string>
-                    {
-                        { "Source", "CommsToolbar" },
-                        { "Object", "Probe" },
-                        { "Error", Probe.ActiveError.ToString() },
-                    };
-                    Mediator.Publish("LogError", logTx);
-                    return;
-                }
-            }
-            ConfigViewModelUpdateGUI(null);
-        }
-        private void SaveModbusRegisters()
-        {
-            int value = 0;
-
-            if (Probe.Access < AccessLevels.ADMIN)
-            {
-                Trace.WriteLine("Incorrect Access Level.");
-                var log = new Dictionary<string,string> {
-                        { "Source", "Config" },
-                        { "Object", "Probe" },
-                        { "Error", "Incorrect Access Level. Please log into admin mode."},
-                        { "PopUp", "True" },
-                };
-                Mediator.Publish("LogError", log);
+                MessageBox.Show("FAILED - Locale not set.");
                 return;
             }
-            var modbusRegList = new List<string>
+
+            Thread thread = new Thread(() =>
             {
-                "Baud_Rate",
-                "Stop_Bits",
-                "Data_Bits",
-                "Parity",
-                "Modbus_Server_Address",
-            };
-            foreach (string s in modbusRegList)
-            {
-                switch (s)
+                Thread.CurrentThread.IsBackground = true;
+
+                Probe.Status = MainProbe.State.COMMUNICATING;
+                Mediator.Publish("CommsViewModelUpdateGUI", null);
+                Mediator.Publish("HomeViewModelUpdateGUI", null);
+                Mediator.Publish("ConfigViewModelUpdateGUI", new Dictionary<string, bool> {{"UpdateOptions", false}});
+                Mediator.Publish("MeasurementViewModelUpdateGUI", null);
+                Mediator.Publish("ModbusViewModelUpdateGUI", null);
+                Mediator.Publish("FirmwareUpdateViewModelUpdateGUI", null);
+
+                if (!ProgramHardwareFile())
                 {
-                    case "Baud_Rate":
-                        value = GetParameterIndex(BaudRates, SelectedBaudRate);
-                        if (value == -1)
-                            continue;
-                        break;
-                    case "Stop_Bits":
-                        value = GetParameterIndex(StopBits, SelectedStopBit);
-                        if (value == -1)
-                            continue;
-                        value += 1;
-                        break;
-                    case "Data_Bits":
-                        value = GetParameterIndex(DataBits, SelectedDataBits);
-                        if (value == -1)
-                            continue;
-                        value += 8;
-                        break;
-                    case "Parity":
-                        value = GetParameterIndex(Parity, SelectedParity);
-                        if (value == -1)
-                            continue;
-                        break;
-                    case "Modbus_Server_Address":
-                        value = short.Parse(SelectedModbusAddress);
-                        if (value == -1)
-                            continue;
-                        break;
-                }
-                byte[] res = BitConverter.GetBytes(short.Parse(value.ToString()));
-                Array.Reverse(res);
-
-                Trace.WriteLine($"{s} - {value}");
-
-                var tx = new Dictionary<string, dynamic>();
-                tx.Add("ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER);
-                tx.Add("Register", _probe.Files[Language.Configuration].GetModbusRegisterInfo(s));
-                tx.Add("Payload", res);
-                Mediator.Publish("ModbusCommsTx", tx);
-            }
-
-            var txSave = new Dictionary<string, dynamic>();
-            txSave.Add("ControlChar", MainProbe.ModbusControlChars.WRITE_HOLDING_REGISTER);
-            txSave.Add("Register", _probe.Files[Language.Configuration].GetModbusRegisterInfo("Reboot_Product"));
-            txSave.Add("Payload", BitConverter.GetBytes((short)256));
-            Mediator.Publish("ModbusCommsTx", txSave);
-            Mediator.Publish("ForceDisconnect", txSave);
-        }
-        private void LoadVelocityRegisters()
-        {
-            Trace.WriteLine("LoadModbusRegisters");
-
-            var modbusRegList = new List<string>
-            {
-                "Measurement_Time",
-                "Measurement_Interval",
-                "Transmit_Power",
-                "Noise_Suppression",
-                "MAMS_Cycle_Count",
-                "Velocity_Direction_Reversal",
-                "Bi_Directional_Velocity",
-                "Histogram_Averaging",
-            };
-            foreach (string s in modbusRegList)
-            {
-                var tx = new Dictionary<string, dynamic>();
-
-                tx.Add("ControlChar", MainProbe.ModbusControlChars.READ_HOLDING_REGISTER);
-                tx.Add("Register", _probe.Files[Language.Configuration].GetModbusRegisterInfo(s));
-                Mediator.Publish("ModbusCommsTx", tx);
-
-                if (!Probe.MsgRxd)
-                {
-                    var logTx = new Dictionary<string, string>
-                    {
-                        { "Source", "CommsToolbar" },
-                        { "Object", "Probe" },
-                        { "Error", Probe.ActiveError.ToString() },
-                    };
-                    Mediator.Publish("LogError", logTx);
+                    LogError($"Cannot program hardware info - {Probe.ActiveError}");
                     return;
                 }
-            }
-            ConfigViewModelUpdateGUI(null);
+
+                if (!ProgramKeys())
+                {
+                    LogError($"Cannot program keys - {Probe.ActiveError}");
+                    return;
+                }
+
+                if (!ProgramUnitFile())
+                {
+                    LogError($"Cannot program unit info - {Probe.ActiveError}");
+                    return;
+                }
+
+                if (!LockDevice())
+                {
+                    LogError($"Cannot lock the device - {Probe.ActiveError}");
+                    return;
+                }
+
+                Mediator.Publish("ForceDisconnect", null);
+            });
+
+            thread.Start();
         }
     }
 }
