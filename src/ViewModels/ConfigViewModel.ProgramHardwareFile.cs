@@ -4,21 +4,16 @@ using System.Windows;
 using Manager.Models;
 using Manager.Operations;
 using Manager.Resources.Languages;
-using Microsoft.VisualBasic.FileIO;
-using OxyPlot;
-using OxyPlot.Axes;
-using OxyPlot.Legends;
-using OxyPlot.Series;
 
 namespace Manager.ViewModels
 {
     public partial class ConfigViewModel : ViewModelBase
     {
-/// <summary>
-    /// Write the main hardware information file so when the probe reboots it will
-    /// be properly configured, prime the unique identifier in the configuration class.
-    /// </summary>
-    private bool ProgramHardwareFile()
+        /// <summary>
+        /// Write the main hardware information file so when the probe reboots it will
+        /// be properly configured, prime the unique identifier in the configuration class.
+        /// </summary>
+        private bool ProgramHardwareFile()
         {
             var info = ProductionDB.product_db[Convert.ToInt32(SelectedMainstreamUI)];
             var unlock = BitConverter.GetBytes((ushort)20292); // 0x4F44, reversed

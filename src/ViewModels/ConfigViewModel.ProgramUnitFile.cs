@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
-using System.Xml.Serialization;
 using Manager.Models;
 using MessageBox = System.Windows.MessageBox;
 using Manager.Operations;

@@ -3,8 +3,6 @@ using Manager.Views;
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Manager.ViewModels;
-using Manager.Views;
 
 namespace Manager.Operations
 {

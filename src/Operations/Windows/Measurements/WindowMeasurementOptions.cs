@@ -2,8 +2,6 @@ using Manager.ViewModels;
 using Manager.Views;
 using System;
 using System.Windows;
-using Manager.ViewModels;
-using Manager.Views;
 
 namespace Manager.Operations
 {
