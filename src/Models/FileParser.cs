@@ -135,17 +135,17 @@ namespace Manager.Models
                         // 1. Split byte array into array of 16 bit ints.
                         // WorkerManageCommunications sends these bytes but then it reverses the order
                         // so here we need to parse it in reverse so it is sent correctly.
-                        short[] buff2 = new short[buff.Length / 2];
-                        System.Buffer.BlockCopy(buff, 0, buff2, 0, buff.Length);
+                        short[] half_words = new short[buff.Length / 2];
+                        System.Buffer.BlockCopy(buff, 0, half_words, 0, buff.Length);
                         // 2. Then reverse the array.
-                        Array.Reverse(buff2);
+                        Array.Reverse(half_words);
                         // 3. Parse every 2 shorts as an int.
-                        int[] buff3 = new int[buff.Length / 4];
-                        System.Buffer.BlockCopy(buff2, 0, buff3, 0, buff.Length);
+                        int[] words = new int[buff.Length / 4];
+                        System.Buffer.BlockCopy(half_words, 0, words, 0, buff.Length);
                         // 4. Then reverse this array.
-                        Array.Reverse(buff3);
+                        Array.Reverse(words);
                         // 5. Copy back to the 8 bit array.
-                        System.Buffer.BlockCopy(buff3, 0, buff, 0, buff.Length);
+                        System.Buffer.BlockCopy(words, 0, buff, 0, buff.Length);
                     }
                     reg.DecodeDatatype(buff);
                 }

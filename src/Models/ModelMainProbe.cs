@@ -10,7 +10,7 @@ namespace Manager.Models
         /// Modbus address, connection state and file data of the probe.
         /// </summary>
         int _modbus_addr;
-        State _connected = State.DISCONNECTED;
+        State _status = State.DISCONNECTED;
         bool _msg_rxd = false;
         public Dictionary<string, dynamic> Files = new Dictionary<string, dynamic>();
         public AccessLevels Access = AccessLevels.USER;
@@ -76,8 +76,8 @@ namespace Manager.Models
 
         public State Status
         {
-            get { return _connected; }
-            set { _connected = value; }
+            get { return _status; }
+            set { _status = value; }
         }
 
         public bool MsgRxd

@@ -388,11 +388,10 @@ namespace Manager.Models
                         {
 
                             // fill the register, whose words decoding takes in reverse order
-                            char[] my_value = ((string)Value).PadRight(Len * 4, '\0').Substring(0, Len * 4).ToCharArray();
-                            Array.Reverse(my_value);
+                            char[] letters = ((string)Value).PadRight(Len * 4, '\0').Substring(0, Len * 4).ToCharArray();
+                            Array.Reverse(letters);
 
-                            var cc = new string(my_value);
-                            ValueBuff = Encoding.ASCII.GetBytes(cc);
+                            ValueBuff = Encoding.ASCII.GetBytes(new string(letters));
 
                             // a file entry swaps the two words of each 32-bit word: keep their letters in order
                             for (int i = 0; i < ValueBuff.Length; i += 4)

@@ -399,10 +399,10 @@ namespace Manager.ViewModels
 
                 _probe.ModbusAddr = _selected_modbus_addr;
 
-                bool _connected = false;
-                await Task.Run(() => _connected = GetModbusFiles());
+                bool connected = false;
+                await Task.Run(() => connected = GetModbusFiles());
 
-                if (!_connected)
+                if (!connected)
                 {
                     Probe.Status = MainProbe.State.DISCONNECTED;
                     ConnectDisconnect = Language.Connect;

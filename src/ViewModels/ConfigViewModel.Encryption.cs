@@ -9,7 +9,7 @@ namespace Manager.ViewModels
     {
         private bool ProgramKeys()
         {
-            var obj = ProductionDB.product_db[Convert.ToInt32(SelectedMainstreamUI)];
+            var info = ProductionDB.product_db[Convert.ToInt32(SelectedMainstreamUI)];
 
             //>> Unlock Flash <<//
             var pkt = new Dictionary<string, object>();
@@ -31,13 +31,13 @@ namespace Manager.ViewModels
             if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
             //>> Write KEY Array <<//
-            string c = obj[10];
-            string cIV = obj[11];
-            string cPW = obj[12];
+            string key = info[10];
+            string init_vector = info[11];
+            string password = info[12];
             pkt = new Dictionary<string, object>();
             pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Encryption_Keys"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
-            pkt.Add("Payload", ConvertHexStringToArray(c));
+            pkt.Add("Payload", ConvertHexStringToArray(key));
             Mediator.Publish("ModbusCommsTx", pkt);
             if (Probe.ActiveError != ErrorCodes.NONE) return false;
 
@@ -45,7 +45,7 @@ namespace Manager.ViewModels
             pkt = new Dictionary<string, object>();
             pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Initialisation_Vector"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
-            pkt.Add("Payload", ConvertHexStringToArray(cIV));
+            pkt.Add("Payload", ConvertHexStringToArray(init_vector));
             Mediator.Publish("ModbusCommsTx", pkt);
             if (Probe.ActiveError != ErrorCodes.NONE) return false;
             
@@ -53,7 +53,7 @@ namespace Manager.ViewModels
             pkt = new Dictionary<string, object>();
             pkt.Add("Register", _probe.Files[Resources.Languages.Language.Hardware].GetModbusRegisterInfo("Unencrypted_Password"));
             pkt.Add("ControlChar", ModbusControlChars.WRITE_HOLDING_REGISTER);
-            pkt.Add("Payload", ConvertHexStringToArray(cPW));
+            pkt.Add("Payload", ConvertHexStringToArray(password));
             Mediator.Publish("ModbusCommsTx", pkt);
             if (Probe.ActiveError != ErrorCodes.NONE) return false;
 

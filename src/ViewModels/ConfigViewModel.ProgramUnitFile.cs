@@ -75,39 +75,39 @@ namespace Manager.ViewModels
 
             if (Probe.ActiveError != MainProbe.ErrorCodes.NONE)
             { return false; }
-            dynamic f = _probe.Files[Language.Unit].GetModbusRegisterInfo("Feature_Descriptor");
+            dynamic register = _probe.Files[Language.Unit].GetModbusRegisterInfo("Feature_Descriptor");
             /**************
             * 3b - Change Unit/Feature_Descriptor.Value 
             **************/
-            f.Value = "UVELT112MBUSVTXPPSUS";
+            register.Value = "UVELT112MBUSVTXPPSUS";
             /**************
             * 3c -Change Unit/Feature_Descriptor.Updated --> True
             **************/
-            f.Updated = true;
+            register.Updated = true;
             /**************
             * 4a - Read Unit/Unit_Manufacture_Date
             **************/
-            f = _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Manufacture_Date");
+            register = _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Manufacture_Date");
             /**************
             * 4b - Change Unit/Unit_Manufacture_Date.Value
             **************/
-            f.Value = DateTime.Now;
+            register.Value = DateTime.Now;
             /**************
             * 4c -Change Unit/Unit_Manufacture_Date.Updated --> True
             **************/
-            f.Updated = true;
+            register.Updated = true;
             /**************
             * 5a - Read Unit/Unit_Serial_Number
             **************/
-            f = _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Serial_Number");
+            register = _probe.Files[Language.Unit].GetModbusRegisterInfo("Unit_Serial_Number");
             /**************
             * 5b - Change Unit/Unit_Serial_Number.Value 
             **************/
-            f.Value = "MP" + SelectedMainstreamUI.PadLeft(5, '0');
+            register.Value = "MP" + SelectedMainstreamUI.PadLeft(5, '0');
             /**************
             * 5c -Change Unit/Unit_Serial_Number.Updated --> True
             **************/
-            f.Updated = true;
+            register.Updated = true;
             /**************
             * 6a - Write Unit
             **************/

@@ -101,7 +101,7 @@ namespace Manager.ViewModels
         /// <summary>
         /// The timer for updating <see cref="_chartseries"/>
         /// </summary>
-        System.Timers.Timer dispatcherTimer = new();
+        private System.Timers.Timer _measurement_timer = new();
 
         /// <summary>
         /// Held by the tick that is running, so that ticks on the timer's pool threads do not overlap
@@ -271,13 +271,13 @@ namespace Manager.ViewModels
             PlotModel = CreatePlotModel();
 
             // A tick that comes while another still runs is skipped
-            dispatcherTimer.Elapsed += (a_sender, a_args) =>
+            _measurement_timer.Elapsed += (a_sender, a_args) =>
             {
                 if (Monitor.TryEnter(_tick_lock))
                 {
                     try
                     {
-                        dispatcherTimer_Tick(a_sender, a_args);
+                        MeasurementTimer_Tick(a_sender, a_args);
                     }
                     finally
                     {
@@ -285,8 +285,8 @@ namespace Manager.ViewModels
                     }
                 }
             };
-            dispatcherTimer.Interval = 1000; // time in ms
-            dispatcherTimer.Start();
+            _measurement_timer.Interval = 1000; // time in ms
+            _measurement_timer.Start();
         }
 
         /// <summary>
@@ -313,14 +313,14 @@ namespace Manager.ViewModels
             tx.Add("Payload", payload);
             Mediator.Publish("ModbusCommsTx", tx);
 
-            dynamic timeout = _probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval");
+            dynamic interval = _probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval");
 
-            // Check the timeout has been defined and is a valid option
-            if (timeout == null) return;
-            if (timeout < 0 || timeout >= 12) return;
+            // Check the interval has been defined and is a valid option
+            if (interval == null) return;
+            if (interval < 0 || interval >= 12) return;
 
-            List<int> x = new List<int> { 1, 5, 10, 15, 30, 60, 300, 600, 900, 1200, 1800, 3600 };
-            _interval_timer = x[timeout] - 1;
+            List<int> interval_seconds = new List<int> { 1, 5, 10, 15, 30, 60, 300, 600, 900, 1200, 1800, 3600 };
+            _interval_timer = interval_seconds[interval] - 1;
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace Manager.ViewModels
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        private void MeasurementTimer_Tick(object sender, EventArgs e)
         {
             //Check the probe is connected
             if(_probe.Status != MainProbe.State.CONNECTED) return;
@@ -355,13 +355,13 @@ namespace Manager.ViewModels
 
             dynamic interval = _probe.Files[Language.Configuration].GetModbusRegisterValue("Measurement_Interval");
 
-            // Check the timeout has been defined and is a valid option
+            // Check the interval has been defined and is a valid option
             if (interval == null) return;
             if (interval < 0 || interval >= 12) return;
 
-            // Check the current count for the timeout has reached the required
-            List<int> x = new List<int> { 1, 5, 10, 15, 30, 60, 300, 600, 900, 1200, 1800, 3600 };
-            if (_interval_timer < x[interval]) return;
+            // Check the current count for the interval has reached the required
+            List<int> interval_seconds = new List<int> { 1, 5, 10, 15, 30, 60, 300, 600, 900, 1200, 1800, 3600 };
+            if (_interval_timer < interval_seconds[interval]) return;
 
             _interval_timer = 0;
             Probe.Status = MainProbe.State.COMMUNICATING;
@@ -390,15 +390,15 @@ namespace Manager.ViewModels
                     return;
                 }
 
-                dynamic temp = _probe.Files[Language.Measurements].GetModbusRegisterValue(series.Key);
+                dynamic reading = _probe.Files[Language.Measurements].GetModbusRegisterValue(series.Key);
 
                 // Check the request was interpreted
-                if (temp != null)
+                if (reading != null)
                 {
                     // The UI thread also redraws the plot from the points
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        series.Points.Add(temp);
+                        series.Points.Add(reading);
                         series.Datetimes.Add(DateTimeAxis.ToDouble(datetime));
                     });
                 }
@@ -479,7 +479,7 @@ namespace Manager.ViewModels
 
             if (PlotModel.Series.Count > 0 && (PlotModel.Series[0] as LineSeries).Points.Count < 2)
             {
-                _interval_timer = x[interval] - 1;
+                _interval_timer = interval_seconds[interval] - 1;
             }
         }
 

@@ -189,7 +189,7 @@ namespace Manager.ViewModels
             {
                 CommsLog.Add(new CommsLog
                 {
-                    Text = (string)a_msg,
+                    Text = _msg,
                     Colour = _col,
                     FontWeight = _weight
                 });
