@@ -117,7 +117,6 @@ namespace Manager.Models
                 // -------
                 // Gets ID of register from LAT and calculates where it is in the GUIs register array.
                 int reg_tag = BitConverter.ToInt32(lat.SubArray(0, 4, true));
-                BitConverter.ToUInt16(lat.SubArray(4, 2, true));
                 // rrr = Length of the value in 32bit words.
                 // -------
                 // Gets the length of the incoming data buffer from LAT.
@@ -169,7 +168,7 @@ namespace Manager.Models
             // Modbus 4 byte header
             int bytes_to_send = 0;
             ByteStream[bytes_to_send++] = 0x01;
-            ByteStream[bytes_to_send++] = 0x68;
+            ByteStream[bytes_to_send++] = (byte)MainProbe.ModbusControlChars.WRITE_FILE;
             ByteStream[bytes_to_send++] = (byte)(header.Address >> 8);
             ByteStream[bytes_to_send++] = (byte)(header.Address);
 

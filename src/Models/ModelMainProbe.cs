@@ -14,7 +14,7 @@ namespace Manager.Models
         bool _msg_rxd = false;
         public Dictionary<string, dynamic> Files = new Dictionary<string, dynamic>();
         public AccessLevels Access = AccessLevels.USER;
-        public ErrorCodes ActiveError = 0;
+        public ErrorCodes ActiveError = ErrorCodes.NONE;
 
         /// <summary>
         /// Not one to be modified by the user. Information to global communies <br/>

@@ -302,7 +302,6 @@ namespace Manager.Models
                         Value = "";
                         for (int i = 0; i < a_payload.Length; i++)
                         {
-                            a_payload[i] = (byte)(a_payload[i] & 0xFFFF);
                             Value += string.Format("{0:X}", a_payload[i] & 0xFF).PadLeft(2, '0');
                         }
                     }; break;

@@ -120,7 +120,7 @@ namespace Manager.ViewModels {
 			NotifyPropertyChanged("Probe");
 			NotifyPropertyChanged("IsEnabled");
 			if(arg != null) {
-				if(!(bool)((Dictionary<string,bool>)arg)["UpdateOptions"])
+				if(!((Dictionary<string,bool>)arg)["UpdateOptions"])
 					return;
 			}
 			if(Probe.Status != MainProbe.State.DISCONNECTED) {

@@ -21,7 +21,6 @@ namespace Manager.ViewModels
             _probe = a_probe;
 
             ProductionDB = new Database();
-            ProductionDB.Load(Properties.Settings.Default.productionDB);
 
             if(ProductionDB.Load(Properties.Settings.Default.productionDB) != 0)
             {
@@ -30,11 +29,11 @@ namespace Manager.ViewModels
 
             AvailableMUIs = new ObservableCollection<string>();
 
-            foreach (int muistring in ProductionDB.product_db.Keys)
+            foreach (int mui in ProductionDB.product_db.Keys)
             {
-                if (!(ProductionDB.product_db[muistring][14] == -1 || ProductionDB.product_db[muistring][14] == 1))
+                if (!(ProductionDB.product_db[mui][14] == -1 || ProductionDB.product_db[mui][14] == 1))
                 {
-                    AvailableMUIs.Add(muistring.ToString());
+                    AvailableMUIs.Add(mui.ToString());
                 }
             }
 

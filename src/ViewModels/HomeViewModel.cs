@@ -304,13 +304,13 @@ namespace Manager.ViewModels
 				Trace.WriteLine("Cannot parse dates.");
 			}
 
-			HardwareMfrSerial = (string)_probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Serial_Number");
-			HardwareProductType = (string)_probe.Files[Language.Hardware].GetModbusRegisterValue("Product_Type");
-			HardwareVersion = (string)_probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Version");
-			UnitSerialNumber = (string)_probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Serial_Number");
-			UnitFirmwareVersion = (string)_probe.Files[Language.Unit].GetModbusRegisterValue("Firmware_Version");
-			UnitDeviceName = (string)_probe.Files[Language.Unit].GetModbusRegisterValue("Device_Name");
-			UnitAppName = (string)_probe.Files[Language.Unit].GetModbusRegisterValue("Application_Name");
+			HardwareMfrSerial = _probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Serial_Number");
+			HardwareProductType = _probe.Files[Language.Hardware].GetModbusRegisterValue("Product_Type");
+			HardwareVersion = _probe.Files[Language.Hardware].GetModbusRegisterValue("Hardware_Version");
+			UnitSerialNumber = _probe.Files[Language.Unit].GetModbusRegisterValue("Unit_Serial_Number");
+			UnitFirmwareVersion = _probe.Files[Language.Unit].GetModbusRegisterValue("Firmware_Version");
+			UnitDeviceName = _probe.Files[Language.Unit].GetModbusRegisterValue("Device_Name");
+			UnitAppName = _probe.Files[Language.Unit].GetModbusRegisterValue("Application_Name");
 
 			int device_locale = (int)_probe.Files[Language.Unit].GetModbusRegisterValue("Device_Locale");
 			switch(device_locale)

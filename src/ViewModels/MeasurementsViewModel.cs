@@ -432,7 +432,7 @@ namespace Manager.ViewModels
                         // Adjust the Y axis scales
                         for (int i = 0; i < PlotModel.Axes.Count; i++)
                         {
-                            if ((PlotModel.Axes[i] as OxyPlot.Axes.LinearAxis).Key == series.Key)
+                            if (PlotModel.Axes[i].Key == series.Key)
                             {
 
                                 if (series.Points.Min() >= 0)
