@@ -132,7 +132,7 @@ namespace Manager.Models
                     {
                         // The data needs to be parsed the same way it was sent over modbus.
                         // 1. Split byte array into array of 16 bit ints.
-                        // WorkerManageCommunications sends these bytes but then it reverses the order
+                        // CommsViewModel sends these bytes but then it reverses the order
                         // so here we need to parse it in reverse so it is sent correctly.
                         short[] half_words = new short[buff.Length / 2];
                         System.Buffer.BlockCopy(buff, 0, half_words, 0, buff.Length);

@@ -17,8 +17,8 @@ namespace Manager.Models
         public ErrorCodes ActiveError = ErrorCodes.NONE;
 
         /// <summary>
-        /// Not one to be modified by the user. Information to global communies <br/>
-        /// Obtained from user defined Options <see cref="ManageCommunications.SerialRequestFactory"/> 
+        /// Not one to be modified by the user. Information for the serial communications <br/>
+        /// Obtained from user defined Options <see cref="ViewModels.CommsViewModel"/>
         /// </summary>
         public string   ComPort;
         public int      BaudRate;
